@@ -5,6 +5,7 @@ using UnityEngine.UI;
 public enum SnekState
 {
     active,
+    falling = active,
     dead,
     inactive,
     aiming,
