@@ -194,11 +194,10 @@ public class SnekController : MonoBehaviour
             }
             else
             {
-                // The third argument takes position.y, not z, so this step sets z to the old
-                // height. The body is dropped to 50 with its vertical speed cleared. Setting the
+                // The body is dropped to 50 with its vertical speed cleared. Setting the
                 // apex to 60 keeps it at or above that value, so the same fall does not count as a
                 // new rails entry.
-                transform.position = new Vector3(transform.position.x, 50, transform.position.y);
+                transform.position = new Vector3(transform.position.x, 50, transform.position.z);
                 _lastBounceApex = 60;
                 _rigidbody.velocity = new Vector3(_rigidbody.velocity.x, 0, _rigidbody.velocity.z);
                 State = SnekState.active;
