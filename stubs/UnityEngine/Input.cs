@@ -57,7 +57,7 @@ namespace UnityEngine
         // A folder under the user's config folder, made if missing; a host or test may point it elsewhere.
         public static string persistentDataPath
         {
-            get => Directory.CreateDirectory(_path ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "snek")).FullName;
+            get => Directory.CreateDirectory(_path ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "snek")).FullName;
             set => _path = value;
         }
     }
