@@ -161,7 +161,7 @@ namespace UnityEngine
                 if (near <= far)
                 {
                     best = near;
-                    hit = new RaycastHit { collider = c, distance = near };
+                    hit = new RaycastHit { collider = c };
                 }
             }
             return hit.collider != null;
