@@ -74,17 +74,19 @@ namespace UnityEngine
                 r.transform.position += r.velocity * dt;
             }
 
-            Rigidbody Moving(Collider c) => c.attachedRigidbody is Rigidbody r && start.ContainsKey(r) ? r : null;
-            Vector3 Before(Collider c) => Moving(c) is Rigidbody r ? start[r] : c.transform.position;
-
             List<BoxCollider> colliders = Colliders();
+            // The body that moved each collider in this step, or null.
+            Dictionary<Collider, Rigidbody> moving = colliders.ToDictionary(c => (Collider)c,
+                c => c.attachedRigidbody is Rigidbody r && start.ContainsKey(r) ? r : null);
+            Vector3 Before(Collider c) => moving[c] is Rigidbody r ? start[r] : c.transform.position;
+
             var now = new HashSet<(Collider, Collider)>();
             var messages = new List<Action>();
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     BoxCollider a = colliders[i], b = colliders[j];
-                    if (Moving(a) == Moving(b) || !Overlap(a, a.transform.position, b, b.transform.position))
+                    if (moving[a] == moving[b] || !Overlap(a, a.transform.position, b, b.transform.position))
                         continue;
                     var pair = ((Collider)a, (Collider)b);
                     if (Overlap(a, Before(a), b, Before(b)))
@@ -99,7 +101,7 @@ namespace UnityEngine
                         if (enter) messages.Add(() => { Tell(a, "OnTriggerEnter", b); Tell(b, "OnTriggerEnter", a); });
                         continue;
                     }
-                    if (Moving(a) != null) PushOut(a, b, Before(a), Before(b), dt);
+                    if (moving[a] != null) PushOut(a, b, Before(a), Before(b), dt);
                     else PushOut(b, a, Before(b), Before(a), dt);
                     if (enter) messages.Add(() => { Tell(a, "OnCollisionEnter", new Collision(b)); Tell(b, "OnCollisionEnter", new Collision(a)); });
                 }
