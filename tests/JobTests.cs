@@ -56,6 +56,11 @@ public class JobTests : Play
         S.Press("fire");
         Assert.Equal(SnekState.active, S.Snek.State);
         Assert.Equal(28 * aim.x, Body.velocity.x, 2);
+        // The launch torque, over one 0.02 s step: x and y from 0 to 360, z from 0 to -360, beside the
+        // -5 on z that the flight adds in the frame.
+        Assert.InRange(Body.angularVelocity.x, 0, 7.2f);
+        Assert.InRange(Body.angularVelocity.y, 0, 7.2f);
+        Assert.InRange(Body.angularVelocity.z + 5, -7.2f, 0);
         Assert.True(S.Sound.RubberBandSound.isPlaying && S.Sound.BGM.isPlaying);
     }
 
@@ -207,6 +212,7 @@ public class JobTests : Play
         Assert.Equal(1f, S.Sound.BGM.pitch);
         Assert.False(Input.gyro.enabled);
         WaitUntil(() => S.Snek.State == SnekState.active, 300);
+        Assert.InRange(S.Snek.transform.position.z, -2, 2);
         S.Wait(1);
         Assert.True(S.Snek.transform.position.y < 50 && Body.velocity.y < 0);
     }
