@@ -13,7 +13,7 @@ public class DroneController : MonoBehaviour {
 		// A drone flies right at a fixed 10 units per second until a click turns gravity on, after
 		// which physics takes over.
 		if(!GetComponent<Rigidbody>().useGravity) {
-			GetComponent<Rigidbody>().velocity = (Vector3.right * 10);
+			GetComponent<Rigidbody>().velocity = Vector3.right * 10;
 		}
 	
 	}

@@ -199,7 +199,7 @@ public class GameController : MonoBehaviour {
         if (Snek.transform.position.x > _lastMountainSpawnPos.x)
         {
             // Mountains are placed every 310 units, far back at z = 100 and low at y = -50.
-            GameObject go = Instantiate(MountainPrefab, new Vector3(_lastMountainSpawnPos.x + 310, -50f, 100f), new Quaternion()) as GameObject;
+            GameObject go = Instantiate(MountainPrefab, new Vector3(_lastMountainSpawnPos.x + 310, -50f, 100f), new Quaternion());
             _lastMountainSpawnPos = go.transform.position;
             _bgInstances.Add(go);
         }
@@ -230,7 +230,7 @@ public class GameController : MonoBehaviour {
             MobileDistanceText.gameObject.SetActive(true);
         }
 
-        GameObject go = Instantiate(GlacierPrefab, new Vector3(Snek.transform.position.x - 2, 50, 0), new Quaternion()) as GameObject;
+        GameObject go = Instantiate(GlacierPrefab, new Vector3(Snek.transform.position.x - 2, 50, 0), new Quaternion());
         _instances.Add(go);
         LastGlacierSpawnPos = go.transform.position;
 
@@ -398,7 +398,7 @@ public class GameController : MonoBehaviour {
     /// </summary>
     void SpawnLand(){
 
-        GameObject go = Instantiate(LandPrefab, new Vector3(_lastLandSpawnPos.x + 30, -3, 0), new Quaternion()) as GameObject;
+        GameObject go = Instantiate(LandPrefab, new Vector3(_lastLandSpawnPos.x + 30, -3, 0), new Quaternion());
 		_lastLandSpawnPos = go.transform.position;
 		_instances.Add(go);
 
@@ -430,7 +430,7 @@ public class GameController : MonoBehaviour {
                 position = new Vector3(position.x, Rnd.Next(5) + 3, position.z);
             }
 
-            GameObject newItem = Instantiate(g, position, rotation) as GameObject;
+            GameObject newItem = Instantiate(g, position, rotation);
 
 			_instances.Add(newItem);
 
@@ -443,14 +443,14 @@ public class GameController : MonoBehaviour {
     void SpawnGlacier()
     {
 
-        GameObject go = Instantiate(GlacierPrefab, new Vector3(LastGlacierSpawnPos.x + 30, 50, 0), new Quaternion()) as GameObject;
+        GameObject go = Instantiate(GlacierPrefab, new Vector3(LastGlacierSpawnPos.x + 30, 50, 0), new Quaternion());
         LastGlacierSpawnPos = go.transform.position;
         _instances.Add(go);
 
         // adds Tnt 
         float tempZ = 1 - Rnd.Next(6) * .5f;
 
-        GameObject obj = Instantiate(TntPrefab, new Vector3(LastGlacierSpawnPos.x + 5, 50.75f, tempZ), new Quaternion()) as GameObject;
+        GameObject obj = Instantiate(TntPrefab, new Vector3(LastGlacierSpawnPos.x + 5, 50.75f, tempZ), new Quaternion());
         _instances.Add(obj);
     }
 

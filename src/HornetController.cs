@@ -14,7 +14,7 @@ public class HornetController : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 
-        (GetComponent<Rigidbody>()).velocity = new Vector3(-30, 0, 0);
+        GetComponent<Rigidbody>().velocity = new Vector3(-30, 0, 0);
 	
 	}
 }

@@ -559,7 +559,7 @@ public class SnekController : MonoBehaviour
             _rigidbody.isKinematic = false;
             _rigidbody.useGravity = true;
             _rigidbody.AddForce(Vector3.Normalize(Target.transform.position - transform.position) * 1400);
-            _rigidbody.AddTorque(new Vector3((float)Game.Rnd.NextDouble() * 360, ((float)Game.Rnd.NextDouble() * 360), ((float)Game.Rnd.NextDouble() * -360)));
+            _rigidbody.AddTorque(new Vector3((float)Game.Rnd.NextDouble() * 360, (float)Game.Rnd.NextDouble() * 360, (float)Game.Rnd.NextDouble() * -360));
             TargetLine.SetActive(false);
             State = SnekState.active;
             Game.Sound.PlaySound(Sounds.rubberBand);
