@@ -448,9 +448,7 @@ public class GameController : MonoBehaviour {
         _instances.Add(go);
 
         // adds Tnt 
-        float tempZ = 1 - Rnd.Next(6) * .5f;
-
-        GameObject obj = Instantiate(TntPrefab, new Vector3(LastGlacierSpawnPos.x + 5, 50.75f, tempZ), new Quaternion());
+        GameObject obj = Instantiate(TntPrefab, new Vector3(LastGlacierSpawnPos.x + 5, 50.75f, 1 - Rnd.Next(6) * .5f), new Quaternion());
         _instances.Add(obj);
     }
 

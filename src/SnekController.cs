@@ -409,7 +409,7 @@ public class SnekController : MonoBehaviour
         Game.DropHiScoreMarker();
         // Restart on the controller must run before the position is reset. The aim state is set
         // last, so Update does not act on a half-reset body.
-        Game.GetComponent<GameController>().Restart();
+        Game.Restart();
         transform.position = _initPos;
         // A default-constructed Quaternion is all zeros, not identity; Unity reads it as no
         // rotation here.
