@@ -278,7 +278,7 @@ public class SnekController : MonoBehaviour
         if (Input.GetMouseButtonUp(0))
         {
             _downPressed = false;
-            _leftPressed = false;
+            _upPressed = false;
         }
 
         // The bands are drawn only while the body is behind the right pole, before it leaves the
@@ -300,7 +300,7 @@ public class SnekController : MonoBehaviour
         if (State == SnekState.aiming)
         {
             Target.SetActive(true);
-            if (Input.GetKey(KeyCode.LeftArrow) || _leftPressed)
+            if (Input.GetKey(KeyCode.LeftArrow) || _upPressed)
             {
                 RotateUp();
             }
@@ -520,12 +520,12 @@ public class SnekController : MonoBehaviour
         _lastBounceApex = 0;
     }
 
-    bool _leftPressed = false;
+    bool _upPressed = false;
     bool _downPressed = false;
 
     public void RotateUpPressed()
     {
-        _leftPressed = true;
+        _upPressed = true;
     }
 
     public void RotateDownPressed()
